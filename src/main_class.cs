@@ -281,6 +281,12 @@ namespace WpfApp5
             {
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
+                //停止による中断でなければ失敗を表示する
+                if (_Form1.stop_flag)
+                {
+                    _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                        new object[] { ex.Message + ex.StackTrace, 2 });
+                }
             }
             finally
             {
@@ -289,6 +295,11 @@ namespace WpfApp5
                 {
                     writeFileStream.Close();
                     writeFileStream.Dispose();
+                    //失敗した復号化の出力は残さない
+                    if (done_flag == false && _Form1.stop_flag)
+                    {
+                        File.Delete(decode_file_name);
+                    }
                     readFileStream.Close();
                     readFileStream.Dispose();
                     cryptoStream.Close();
@@ -464,6 +475,12 @@ namespace WpfApp5
             {
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
+                //停止による中断でなければ失敗を表示する
+                if (_Form1.stop_flag)
+                {
+                    _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                        new object[] { ex.Message + ex.StackTrace, 2 });
+                }
 
             }
             finally
@@ -541,6 +558,12 @@ namespace WpfApp5
             int count = 0;
             foreach (var item in files)
             {
+                //停止されたら残りのファイルは処理しない
+                if (_Form1.stop_flag != true)
+                {
+                    break;
+                }
+
                 count++;
 
                 //プログレスバー値設定
@@ -569,7 +592,18 @@ namespace WpfApp5
         //フォルダだった場合再帰的に探索
         private void folder_get(string folder_path)
         {
-            string[] filePaths = Directory.GetFiles(folder_path, "*", System.IO.SearchOption.AllDirectories);
+            string[] filePaths;
+            try
+            {
+                filePaths = Directory.GetFiles(folder_path, "*", System.IO.SearchOption.AllDirectories);
+            }
+            catch (System.Exception ex)
+            {
+                //アクセスできないサブフォルダなどがあると例外になる
+                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                    new object[] { ex.Message + ex.StackTrace, 2 });
+                return;
+            }
             foreach (string item in filePaths)
             {
                 if (File.Exists(item))
