@@ -39,7 +39,7 @@ namespace WpfApp5
         public MainWindow()
         {
             InitializeComponent();
-            this.Loaded += Form1_Load;
+            this.Loaded += main_window_Loaded;
 
             mode = 0;
             base.SizeToContent = SizeToContent.WidthAndHeight;
@@ -77,7 +77,7 @@ namespace WpfApp5
 
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void main_window_Loaded(object sender, EventArgs e)
         {
         }
 

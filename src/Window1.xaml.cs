@@ -12,25 +12,25 @@ namespace WpfApp5
     /// </summary>
     public partial class Window1 : Window
     {
-        private MainWindow _Form1;
+        private MainWindow _main_window;
 
 
         public Window1()
         {
             InitializeComponent();
-            this.Closed += formClosing;
+            this.Closed += window1_Closed;
 
             read_config_file();
         }
 
         public Window1(MainWindow Window)
         {
-            _Form1 = Window;
+            _main_window = Window;
 
           
         }
 
-        private void formClosing(object sender, EventArgs e)
+        private void window1_Closed(object sender, EventArgs e)
         {
             save_config_file();
         }

@@ -19,13 +19,13 @@ namespace WpfApp5
 {
     public class main_class
     {
-        private MainWindow _Form1;
+        private MainWindow _main_window;
 
         ArrayList files_Arraylists = new ArrayList();
 
         public main_class(MainWindow Window)
         {
-            _Form1 = Window;
+            _main_window = Window;
         }
 
         private delegate void del_mes(string mes_del,int select);
@@ -33,13 +33,13 @@ namespace WpfApp5
         public void main_sub()
         {
 
-            _Form1.stop_flag = true;
-            _Form1.end_flag = false;
+            _main_window.stop_flag = true;
+            _main_window.end_flag = false;
 
             var w = new Stopwatch();
             w.Start();
 
-            foreach (string vs in _Form1.strFileName)
+            foreach (string vs in _main_window.strFileName)
             {
                 if (File.Exists(vs))
                 {
@@ -50,7 +50,7 @@ namespace WpfApp5
                     folder_get(vs);
                 }
 
-                if (_Form1.stop_flag != true)
+                if (_main_window.stop_flag != true)
                 {
                     break;
                 }
@@ -87,18 +87,18 @@ namespace WpfApp5
                     time_str = time_str + ts.Milliseconds + "ミリ秒";
                 }
 
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), new object[] {  time_str , 2 } );
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add), new object[] {  time_str , 2 } );
 
             }
             catch (System.Exception ex)
             {
 
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { ex.Message + ex.StackTrace, 2 });
             }
-            _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), new object[] { "終わりました。", 2 });
+            _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add), new object[] { "終わりました。", 2 });
 
-            _Form1.end_flag = true;
+            _main_window.end_flag = true;
         }
 
         //暗号化復号化用
@@ -161,7 +161,7 @@ namespace WpfApp5
         {
             if (File.Exists(path) == false)
             {
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { path + ":ファイルが存在しません。", 2 });
                
                 
@@ -170,7 +170,7 @@ namespace WpfApp5
 
             if (Regex.IsMatch(path, @"\.encrypt$", RegexOptions.IgnoreCase) == false)
             {
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { path + ":暗号化されたファイル名ではないです。", 2 });
 
 
@@ -178,7 +178,7 @@ namespace WpfApp5
             }
 
 
-            _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+            _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { path + "を複合化します。", 2 });
 
             string pass_str = config_text_read("パスワード");
@@ -186,7 +186,7 @@ namespace WpfApp5
             if (string.IsNullOrEmpty(pass_str))
             {
 
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                   new object[] { pass_str + ":パスワードが空です。", 2 });
 
                 return;
@@ -242,8 +242,8 @@ namespace WpfApp5
                 //プログレスバー初期化
                 if (prog_flag)
                 {
-                    _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(0, 1); }));
-                    _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(size_int, 2); }));
+                    _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(0, 1); }));
+                    _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(size_int, 2); }));
                 }
 
                 int prog_read = 0;
@@ -253,7 +253,7 @@ namespace WpfApp5
                     writeFileStream.Write(buffer, 0, readLen);
 
 
-                    if(_Form1.stop_flag==false)
+                    if(_main_window.stop_flag==false)
                     {
                         writeFileStream.Close();
                         writeFileStream.Dispose();
@@ -269,7 +269,7 @@ namespace WpfApp5
                     //プログレスバー表示
                     if (prog_flag)
                     {
-                        _Form1.Dispatcher.Invoke(new Action(() => {  prog_read=prog_read+ readLen;  _Form1.prog(prog_read, 3); }));
+                        _main_window.Dispatcher.Invoke(new Action(() => {  prog_read=prog_read+ readLen;  _main_window.prog(prog_read, 3); }));
                     }
 
                 }
@@ -282,9 +282,9 @@ namespace WpfApp5
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
                 //停止による中断でなければ失敗を表示する
-                if (_Form1.stop_flag)
+                if (_main_window.stop_flag)
                 {
-                    _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                    _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                         new object[] { ex.Message + ex.StackTrace, 2 });
                 }
             }
@@ -296,7 +296,7 @@ namespace WpfApp5
                     writeFileStream.Close();
                     writeFileStream.Dispose();
                     //失敗した復号化の出力は残さない
-                    if (done_flag == false && _Form1.stop_flag)
+                    if (done_flag == false && _main_window.stop_flag)
                     {
                         File.Delete(decode_file_name);
                     }
@@ -313,7 +313,7 @@ namespace WpfApp5
 
             if (prog_flag)
             {
-                _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(size_int, 3); }));
+                _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(size_int, 3); }));
             }
 
             if (done_flag && config_bool_read("暗号化復号化時に元ファイルを自動削除"))
@@ -343,7 +343,7 @@ namespace WpfApp5
                     catch (System.Exception ex)
                     {
 
-                        _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                        _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                          new object[] { ex.Message + ex.StackTrace, 2 });
                     }
                 }
@@ -366,7 +366,7 @@ namespace WpfApp5
             if (string.IsNullOrEmpty(pass_str))
             {
 
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                   new object[] { pass_str + ":パスワードが空です。", 2 });
 
                 return ;
@@ -375,13 +375,13 @@ namespace WpfApp5
 
             if (Regex.IsMatch(path, @"\.encrypt$", RegexOptions.IgnoreCase) == true)
             {
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { path + ":既に暗号化されたファイル名なのでスルーします。", 2 });
 
                 return ;
             }
 
-            _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+            _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { path + "を暗号化します。", 2 });
 
 
@@ -438,8 +438,8 @@ namespace WpfApp5
                 //プログレスバー初期化
                 if (prog_flag)
                 {
-                    _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(0, 1); }));
-                    _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(size_int, 2); }));
+                    _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(0, 1); }));
+                    _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(size_int, 2); }));
                 }
 
 
@@ -449,7 +449,7 @@ namespace WpfApp5
                 {
                     cryptoStream.Write(buffer, 0, readLen);
 
-                    if(_Form1.stop_flag==false)
+                    if(_main_window.stop_flag==false)
                     {
                         readFileStream.Close();
                         readFileStream.Dispose();
@@ -464,7 +464,7 @@ namespace WpfApp5
                     //プログレスバー表示
                     if (prog_flag)
                     {
-                        _Form1.Dispatcher.Invoke(new Action(() => { int read_mili = readLen / 100; prog_read = prog_read + read_mili; _Form1.prog(prog_read, 3); }));
+                        _main_window.Dispatcher.Invoke(new Action(() => { int read_mili = readLen / 100; prog_read = prog_read + read_mili; _main_window.prog(prog_read, 3); }));
                     }
                 }
 
@@ -476,9 +476,9 @@ namespace WpfApp5
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
                 //停止による中断でなければ失敗を表示する
-                if (_Form1.stop_flag)
+                if (_main_window.stop_flag)
                 {
-                    _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                    _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                         new object[] { ex.Message + ex.StackTrace, 2 });
                 }
 
@@ -503,7 +503,7 @@ namespace WpfApp5
             }
             if (prog_flag)
             {
-                _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog(size_int, 3); }));
+                _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog(size_int, 3); }));
             }
 
             if (done_flag && config_bool_read("暗号化復号化時に元ファイルを自動削除")==true)
@@ -533,7 +533,7 @@ namespace WpfApp5
                     catch (System.Exception ex)
                     {
 
-                        _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                        _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                          new object[] { ex.Message + ex.StackTrace, 2 });
                     }
                 }
@@ -550,8 +550,8 @@ namespace WpfApp5
             //プログレスバー初期化
             if (files.Count > 1)
             {
-                _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog2(0, 1); }));
-                _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog2(files.Count, 2); }));
+                _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog2(0, 1); }));
+                _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog2(files.Count, 2); }));
             }
             string path;
 
@@ -559,7 +559,7 @@ namespace WpfApp5
             foreach (var item in files)
             {
                 //停止されたら残りのファイルは処理しない
-                if (_Form1.stop_flag != true)
+                if (_main_window.stop_flag != true)
                 {
                     break;
                 }
@@ -569,17 +569,17 @@ namespace WpfApp5
                 //プログレスバー値設定
                 if (files.Count > 1)
                 {
-                    _Form1.Dispatcher.Invoke(new Action(() => { _Form1.prog2(count, 3); }));
+                    _main_window.Dispatcher.Invoke(new Action(() => { _main_window.prog2(count, 3); }));
                 }
 
 
                 path = item.ToString();
 
-                if (_Form1.mode == 0)
+                if (_main_window.mode == 0)
                 {
                     henkan(path);
                 }
-                if (_Form1.mode == 1)
+                if (_main_window.mode == 1)
                 {
                     decode(path);
                 }
@@ -600,7 +600,7 @@ namespace WpfApp5
             catch (System.Exception ex)
             {
                 //アクセスできないサブフォルダなどがあると例外になる
-                _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add),
+                _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                     new object[] { ex.Message + ex.StackTrace, 2 });
                 return;
             }
@@ -611,7 +611,7 @@ namespace WpfApp5
                     files_Arraylists.Add(item);
                 }
 
-                if(_Form1.stop_flag!=true)
+                if(_main_window.stop_flag!=true)
                 {
                     break;
                 }
