@@ -22,11 +22,11 @@ namespace WpfApp5
             set { _end_flag = value; }
         }
 
-        private static bool _stop_flag = false;
-        public bool stop_flag
+        private static bool _run_flag = false;
+        public bool run_flag
         {
-            get { return _stop_flag; }
-            set { _stop_flag = value; }
+            get { return _run_flag; }
+            set { _run_flag = value; }
         }
 
         private static int _mode;
@@ -187,7 +187,7 @@ namespace WpfApp5
 
         private void Button_stop(object sender, RoutedEventArgs e)
         {
-            stop_flag = false;
+            run_flag = false;
             end_flag = true;
         }
 

@@ -33,7 +33,7 @@ namespace WpfApp5
         public void main_sub()
         {
 
-            _main_window.stop_flag = true;
+            _main_window.run_flag = true;
             _main_window.end_flag = false;
 
             var w = new Stopwatch();
@@ -50,7 +50,7 @@ namespace WpfApp5
                     folder_get(vs);
                 }
 
-                if (_main_window.stop_flag != true)
+                if (_main_window.run_flag != true)
                 {
                     break;
                 }
@@ -253,7 +253,7 @@ namespace WpfApp5
                     writeFileStream.Write(buffer, 0, readLen);
 
 
-                    if(_main_window.stop_flag==false)
+                    if(_main_window.run_flag==false)
                     {
                         writeFileStream.Close();
                         writeFileStream.Dispose();
@@ -282,7 +282,7 @@ namespace WpfApp5
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
                 //停止による中断でなければ失敗を表示する
-                if (_main_window.stop_flag)
+                if (_main_window.run_flag)
                 {
                     _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                         new object[] { ex.Message + ex.StackTrace, 2 });
@@ -296,7 +296,7 @@ namespace WpfApp5
                     writeFileStream.Close();
                     writeFileStream.Dispose();
                     //失敗した復号化の出力は残さない
-                    if (done_flag == false && _main_window.stop_flag)
+                    if (done_flag == false && _main_window.run_flag)
                     {
                         File.Delete(decode_file_name);
                     }
@@ -449,7 +449,7 @@ namespace WpfApp5
                 {
                     cryptoStream.Write(buffer, 0, readLen);
 
-                    if(_main_window.stop_flag==false)
+                    if(_main_window.run_flag==false)
                     {
                         readFileStream.Close();
                         readFileStream.Dispose();
@@ -476,7 +476,7 @@ namespace WpfApp5
                 Console.WriteLine(ex.Message + ex.StackTrace);
 
                 //停止による中断でなければ失敗を表示する
-                if (_main_window.stop_flag)
+                if (_main_window.run_flag)
                 {
                     _main_window.Dispatcher.Invoke(new del_mes(_main_window.textbox_add),
                         new object[] { ex.Message + ex.StackTrace, 2 });
@@ -559,7 +559,7 @@ namespace WpfApp5
             foreach (var item in files)
             {
                 //停止されたら残りのファイルは処理しない
-                if (_main_window.stop_flag != true)
+                if (_main_window.run_flag != true)
                 {
                     break;
                 }
@@ -611,7 +611,7 @@ namespace WpfApp5
                     files_Arraylists.Add(item);
                 }
 
-                if(_main_window.stop_flag!=true)
+                if(_main_window.run_flag!=true)
                 {
                     break;
                 }
