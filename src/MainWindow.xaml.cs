@@ -191,21 +191,21 @@ namespace WpfApp5
             end_flag = true;
         }
 
-        public void prog2(int value, int selelct_c)
+        public void prog2(int value, int select_c)
         {
             try
             {
 
-                if (selelct_c == 1)
+                if (select_c == 1)
                 {
                     prog_dec.Minimum = value;
                 }
-                if (selelct_c == 2)
+                if (select_c == 2)
                 {
                     prog_dec.Maximum = value;
 
                 }
-                if (selelct_c == 3 && prog_dec.Maximum >= value)
+                if (select_c == 3 && prog_dec.Maximum >= value)
                 {
                     prog_dec.Value = value;
                 }
@@ -225,21 +225,21 @@ namespace WpfApp5
 
 
 
-        public void prog(int value, int selelct_c)
+        public void prog(int value, int select_c)
         {
             try
             {
 
-                if (selelct_c == 1)
+                if (select_c == 1)
                 {
                     prog_size.Minimum = value;
                 }
-                if (selelct_c == 2)
+                if (select_c == 2)
                 {
                     prog_size.Maximum = value;
 
                 }
-                if (selelct_c == 3 && prog_size.Maximum >= value)
+                if (select_c == 3 && prog_size.Maximum >= value)
                 {
                     prog_size.Value = value;
                 }

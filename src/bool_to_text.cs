@@ -11,27 +11,27 @@ namespace WpfApp5
     {
         public static bool to_bool(string text)
         {
-            bool debug_flag = false;
+            bool out_bool = false;
             if (text == "1")
             {
-                debug_flag = true;
+                out_bool = true;
             }
             if (text == "0")
             {
-                debug_flag = false;
+                out_bool = false;
             }
 
-            return debug_flag;
+            return out_bool;
         }
 
-        public static string to_st(bool text)
+        public static string to_st(bool flag)
         {
             string out_str = "0";
-            if (text == true)
+            if (flag == true)
             {
                 out_str = "1";
             }
-            if (text == false)
+            if (flag == false)
             {
                 out_str = "0";
             }
