@@ -170,7 +170,7 @@ namespace WpfApp5
             {
 
                 out_str =
-                       System.Configuration.ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString();
+                       System.Configuration.ConfigurationManager.AppSettings.GetValues(keyword)[0];
 
             }
             catch (Exception e)

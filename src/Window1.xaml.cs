@@ -75,16 +75,14 @@ namespace WpfApp5
                     var appSettings = ConfigurationManager.AppSettings;
                     string[] value;
 
-                    bool_to_text btt = new bool_to_text();
-
                     value = appSettings.GetValues("削除時にゴミ箱を使う");
-                    check_gomi.IsChecked= bool_to_text.to_bool(value[0].ToString());
+                    check_gomi.IsChecked= bool_to_text.to_bool(value[0]);
 
                     value = appSettings.GetValues("暗号化復号化時に元ファイルを自動削除");
-                    check_auto_del.IsChecked=bool_to_text.to_bool(value[0].ToString());
+                    check_auto_del.IsChecked=bool_to_text.to_bool(value[0]);
 
                     value = appSettings.GetValues("パスワード");
-                    textbox_pass.Text =value[0].ToString();
+                    textbox_pass.Text =value[0];
                 }
                 catch (Exception ee)
                 {
@@ -119,9 +117,7 @@ namespace WpfApp5
 
                    
 
-                    var text_out = BitConverter.ToString(hash).ToLower().Replace("-", "");
-
-                    textbox_pass.Text = text_out;
+                    textbox_pass.Text = BitConverter.ToString(hash).ToLower().Replace("-", "");
 
 
                 }

@@ -125,7 +125,7 @@ namespace WpfApp5
             {
 
                 out_str =
-                       ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString();
+                       ConfigurationManager.AppSettings.GetValues(keyword)[0];
 
             }
             catch (Exception e)
@@ -143,7 +143,7 @@ namespace WpfApp5
             {
 
                 out_bool=
-                       bool_to_text.to_bool( ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString());
+                       bool_to_text.to_bool( ConfigurationManager.AppSettings.GetValues(keyword)[0]);
 
             }
             catch (Exception e)
@@ -192,8 +192,7 @@ namespace WpfApp5
                 return;
             }
 
-            string decode_file_name = path;
-            decode_file_name = Regex.Replace(decode_file_name, @"\.encrypt$", "", RegexOptions.IgnoreCase);
+            string decode_file_name = Regex.Replace(path, @"\.encrypt$", "", RegexOptions.IgnoreCase);
 
             FileStream writeFileStream = null;
             FileStream readFileStream = null;
